@@ -4,6 +4,7 @@
 // buttons held down, e.g. "30 -60 0 2".
 using System;
 using System.IO;
+using DeviceStubs;
 
 namespace DxInput
 {
@@ -100,7 +101,7 @@ namespace DxInput
                 string strLine;
                 try
                 {
-                    strLine = File.ReadAllText(m_strPath).Split('\n')[0];
+                    strLine = LineFeed.ReadText(m_strPath).Split('\n')[0];
                 }
                 catch (IOException)
                 {

@@ -33,13 +33,23 @@ namespace DeviceStubs
             if (strPath == null) return null;
             try
             {
-                string text = File.ReadAllText(strPath);
+                string text = ReadText(strPath);
                 return text.Substring(0, text.LastIndexOf('\n') + 1).Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
             }
             catch (IOException)
             {
                 return null;
             }
+        }
+
+        /// <summary>
+        /// Reads the file without keeping others from writing or deleting it meanwhile.
+        /// </summary>
+        public static string ReadText(string strPath)
+        {
+            using (FileStream stream = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+            using (StreamReader reader = new StreamReader(stream))
+                return reader.ReadToEnd();
         }
 
         public void Start()
