@@ -157,6 +157,10 @@ namespace CommonLib
         CW_CTRL_SUBCMD_MOUSE_UP
     }
 
+    /// <summary>
+    /// SPC_7000's console mode, the one its mode keys return to, is the mode in which its stick
+    /// moves the tile: CW_MODE_SCREEN is another name of it.
+    /// </summary>
     public enum CONTROLLER_MODE
     {
         PTZ_MODE,
@@ -167,7 +171,7 @@ namespace CommonLib
         CW_MODE_CONSOLE,
         CW_MODE_DIGITAL_PTZ,
         CW_MODE_MOUSE,
-        CW_MODE_SCREEN
+        CW_MODE_SCREEN = CW_MODE_CONSOLE
     }
 
     public enum CONTROLLER_TARGET_MODE

@@ -344,6 +344,10 @@ namespace DllControlDeviceMan.Tests
         public void Spc7000StickJogAndShuttle()
         {
             ConnectSpc7000();
+            // In console mode the stick moves the tile.
+            Hid("00 08 DC 00 00 00 00 00 00 00 00 00", ZERO);
+            Assert.Equal(CONTROLLER_SUBCOMMAND.CW_CTRL_SUBCMD_TILE_DOWN, Next(CONTROLLER_COMMAND.CW_CONTROLLER_TILE).m_nSubCommand);
+
             // PTZ_MODE, then the stick at raw X 0x40 and Y 0xDC
             Keys(8, 0x10);
             Hid("00 40 DC 00 00 00 00 00 00 00 00 00");
