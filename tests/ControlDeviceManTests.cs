@@ -369,8 +369,11 @@ namespace DllControlDeviceMan.Tests
             ConnectSpc7000();
             File.Delete(m_strHid);
             Assert.False(Next(CONTROLLER_COMMAND.CW_CTRL_CMD_CONNECT_STATUS).m_bConnect);
+            // The lost device reports false before it is released; arrival makes it anew only
+            // once it is gone, when the status gets no answer.
+            Pump(10000, () => Status() == null);
+            Assert.Null(Status());
 
-            // Arrival makes the device anew only once the lost one was released.
             File.WriteAllText(m_strHid, "SPC7000\n");
             m_Man.OnUsbConnectionChanged((int)DBT_Msg.DBT_DEVICEARRIVAL);
             Assert.True(Next(CONTROLLER_COMMAND.CW_CTRL_CMD_CONNECT_STATUS).m_bConnect);
