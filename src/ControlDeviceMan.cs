@@ -241,9 +241,10 @@ namespace DllControlDeviceMan
                 switch (nModel)
                 {
                     case CONTROLLER_MODEL.CONTROLLER_SPC_2000:
-                        // With bEnable true, only the other of SPC_2000/T8310 is disposed, so a
-                        // leftover instance of the same kind can survive.
+                        // With bEnable true, the other of SPC_2000/T8310 and the SPC_7000 are
+                        // disposed, so only a leftover instance of the same kind can survive.
                         ReleaseDeviceModule(nModel, bEnable);
+                        ReleaseDeviceModule(CONTROLLER_MODEL.CONTROLLER_SPC_7000, bEnable);
 
                         // If an instance of this kind already exists, m_nModel is not changed.
                         if (m_deviceSPC == null)
@@ -255,6 +256,7 @@ namespace DllControlDeviceMan
                         break;
                     case CONTROLLER_MODEL.CONTROLLER_Touch_8310:
                         ReleaseDeviceModule(nModel, bEnable);
+                        ReleaseDeviceModule(CONTROLLER_MODEL.CONTROLLER_SPC_7000, bEnable);
 
                         if (m_deviceT8310 == null)
                         {
@@ -265,7 +267,10 @@ namespace DllControlDeviceMan
                         break;
                     case CONTROLLER_MODEL.CONTROLLER_SPC_7000:
                         // m_nModel is set even when an instance already exists. Unlike the arrival
-                        // path, no connect status is reported here.
+                        // path, no connect status is reported here. Naming SPC_2000 disposes the
+                        // T8310 and naming T8310 the SPC_2000.
+                        ReleaseDeviceModule(CONTROLLER_MODEL.CONTROLLER_SPC_2000, bEnable);
+                        ReleaseDeviceModule(CONTROLLER_MODEL.CONTROLLER_Touch_8310, bEnable);
                         m_nModel = nModel;
                         if (m_devSPC7000 == null)
                         {
@@ -355,7 +360,7 @@ namespace DllControlDeviceMan
         /// <summary>
         /// With false, all three instances are disposed and nulled. With true, a device is disposed
         /// depending on nModel: enabling SPC_2000 disposes the T8310, enabling T8310 disposes the
-        /// SPC_2000, and naming SPC_7000 disposes the SPC_7000 itself.
+        /// SPC_2000, and naming SPC_7000 stops the read thread and disposes the SPC_7000 itself.
         /// </summary>
         private void ReleaseDeviceModule(CONTROLLER_MODEL nModel, bool bEnable)
         {
@@ -403,6 +408,7 @@ namespace DllControlDeviceMan
                     case CONTROLLER_MODEL.CONTROLLER_SPC_7000:
                         if (m_devSPC7000 != null)
                         {
+                            m_devSPC7000.ReadThreadStop();
                             m_devSPC7000.Evt_DeviceConnectStatus(false);
                             m_devSPC7000.Dispose();
                             m_devSPC7000 = null;

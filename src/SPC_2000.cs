@@ -311,11 +311,12 @@ namespace DllControlDeviceMan
 							}
 						}
 
-						// Switching from one held button to another sends a down for the new one
-						// with no up for the old. An up is sent only when every button is
-						// released.
+						// Switching from one held button to another sends an up for the old one
+						// and a down for the new one.
 						if (nPushedButton >= 0 && nPushedButton != m_nPushedButton)
 						{
+							if (m_nPushedButton >= 0) EVT_BUTTON(false, m_nPushedButton);
+
 							// button down
 							EVT_BUTTON(true, nPushedButton);
 
@@ -334,6 +335,8 @@ namespace DllControlDeviceMan
                 {
                     m_bDeviceConnected = false;
                     Evt_DeviceConnectStatus(m_bDeviceConnected);
+                    Reset_Joystick();
+                    m_nPushedButton = -1;
                     return;
                 }
             } //lock (m_DiDevice)

@@ -260,7 +260,6 @@ namespace DllControlDeviceMan
                         // The outer test is true when X or Y is beyond 10, or Z is beyond 50.
                         if (!(System.Math.Abs(JoystickPos.X) <= STOPMOVERANGE && System.Math.Abs(JoystickPos.Y) <= STOPMOVERANGE && !(System.Math.Abs(JoystickPos.Z) > STOPZOOMRANGE)))
                         {
-                            HandlePTZ(CommonLib.CONTROLLER_COMMAND.CW_CMD_PANTILT, JoystickPos);
                             if (m_b3AXIS)
                             {
                                 if (!(System.Math.Abs(JoystickPos.X) <= STOPMOVERANGE && System.Math.Abs(JoystickPos.Y) <= STOPMOVERANGE && !(System.Math.Abs(JoystickPos.Z) > STOPZOOMRANGE)))
@@ -1228,8 +1227,7 @@ namespace DllControlDeviceMan
 
         /// <summary>
         /// Joins the typed digits in order and clears them. Digits 0, 1, 2 give 12, so leading
-        /// zeros are dropped. An empty list gives NUM_NOT_FOUND. More than ten digits, or a value
-        /// past Int32.MaxValue, makes Convert.ToInt32 throw.
+        /// zeros are dropped. An empty list, or a value past Int32.MaxValue, gives NUM_NOT_FOUND.
         /// </summary>
         private int GetNumber()
         {
@@ -1246,7 +1244,9 @@ namespace DllControlDeviceMan
                     }
                     string tmpStr = sb.ToString();
 
-                    int nNum = Convert.ToInt32(tmpStr);
+                    int nNum;
+                    if (!int.TryParse(tmpStr, out nNum))
+                        nNum = NUM_NOT_FOUND;
 
                     m_lstNumList.Clear();
 

@@ -284,10 +284,10 @@ namespace DllControlDeviceMan
             {
                 // After Dispose_Device all three references are null at this point.
                 LogManager.OutputDebugString(1, this, "[EXCEPTION] Reconnect Failed: joystick(" + m_Joystick + ") jogdial(" + m_Jogdial + ") keypad(" + m_Keypad + ")", SUB_LOG_TYPE.ERR);
+                m_bDeviceConnected = false;
             }
 
-            // The status is always reported, even on failure. On failure it carries whatever value
-            // m_bDeviceConnected already had, because the flag is set only on success.
+            // The status is always reported; on failure it is false.
             Evt_DeviceConnectStatus(m_bDeviceConnected);
         }
 
@@ -1008,22 +1008,25 @@ namespace DllControlDeviceMan
                     case 12:
                         {
                             //숫자키 입력된 순번으로 장기패턴 호출
-                            int num = int.Parse(m_strNum);
-                            EVT_SELECT_PATTERN(num);
+                            int num = 0;
+                            if (int.TryParse(m_strNum, out num))
+                                EVT_SELECT_PATTERN(num);
                             m_strNum = "0";
                         } break;
                     case 13:
                         {
                             // 카메라 번호 입력 후 Media여부에 따라 Import 
-                            int num = int.Parse(m_strNum);
-                            EVT_MEDIA_OPEN(num);
+                            int num = 0;
+                            if (int.TryParse(m_strNum, out num))
+                                EVT_MEDIA_OPEN(num);
                             m_strNum = "0";
                         } break;
                     case 14:
                         if (m_nMode == CONTROLLER_MODE.MODE_CONTROL)
                         {
-                            int num = int.Parse(m_strNum);
-                            EVT_PRESET(num);
+                            int num = 0;
+                            if (int.TryParse(m_strNum, out num))
+                                EVT_PRESET(num);
 
                             m_strNum = "0";
                         }
@@ -1032,8 +1035,9 @@ namespace DllControlDeviceMan
                             // Layouts are numbered from 1 on the keypad but sent from 0, so typed
                             // 1 becomes index 0. This matches joystick buttons 0 to 3, which send
                             // their index unchanged. Presets stay 1-based on both paths.
-                            int num = int.Parse(m_strNum) - 1;
-                            EVT_SELECT_LAYOUT(num);
+                            int num = 0;
+                            if (int.TryParse(m_strNum, out num))
+                                EVT_SELECT_LAYOUT(num - 1);
                             m_strNum = "0";
                         }
                         break;

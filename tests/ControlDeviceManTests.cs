@@ -189,11 +189,17 @@ namespace DllControlDeviceMan.Tests
             ConnectSpc2000();
             Assert.True(Status());
 
-            Send(CONTROLLER_COMMAND.MODEL_SELECT, CONTROLLER_MODEL.CONTROLLER_Touch_8310);
-            Assert.False(Status());
+            // Each model selected disposes the one before it.
+            ConnectSpc7000();
             Joystick("40 0 0");
             Pump(300);
             Assert.Equal(0, Count(CONTROLLER_COMMAND.PTZ_SYNC));
+
+            Send(CONTROLLER_COMMAND.MODEL_SELECT, CONTROLLER_MODEL.CONTROLLER_Touch_8310);
+            Assert.False(Status());
+            Keys(7, 0x02);
+            Pump(300);
+            Assert.Equal(0, Count(CONTROLLER_COMMAND.CW_CMD_AUTO_FOCUS));
 
             ConnectSpc7000();
             Send(CONTROLLER_COMMAND.MODEL_SELECT, CONTROLLER_MODEL.CONTROLLER_SPC_7000, false);
@@ -222,6 +228,15 @@ namespace DllControlDeviceMan.Tests
             Next(CONTROLLER_COMMAND.PTZ_STOP);
             Pump(300);
             Assert.Equal(1, Count(CONTROLLER_COMMAND.PTZ_STOP));
+
+            // A state that can't be read while the stick is deflected stops the camera.
+            Joystick("40 0 0");
+            Next(CONTROLLER_COMMAND.PTZ_3AXIS);
+            using (new FileStream(m_strJoystick, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+                Assert.False(Next(CONTROLLER_COMMAND.DEVICE_CONNECT_STATUS).m_bConnect);
+                Next(CONTROLLER_COMMAND.PTZ_STOP);
+            }
         }
 
         [Fact]
@@ -317,6 +332,11 @@ namespace DllControlDeviceMan.Tests
             Send(CONTROLLER_COMMAND.RECONNECT, CONTROLLER_MODEL.CONTROLLER_Touch_8310);
             Assert.True(Next(CONTROLLER_COMMAND.EVT_DEVICE_STATUS).m_bConnect);
             Assert.True(Status());
+
+            File.Delete(m_strBoard);
+            Send(CONTROLLER_COMMAND.RECONNECT, CONTROLLER_MODEL.CONTROLLER_Touch_8310);
+            Assert.False(Next(CONTROLLER_COMMAND.EVT_DEVICE_STATUS).m_bConnect);
+            Assert.False(Status());
         }
 
         [Fact]
@@ -338,6 +358,12 @@ namespace DllControlDeviceMan.Tests
             Keys(7, 0x20, 7, 0x04);
             Next(CONTROLLER_COMMAND.CW_CMD_ZOOM_IN);
             Next(CONTROLLER_COMMAND.CW_CMD_ZOOM_STOP);
+
+            // Eleven digits and ENTER don't keep the next number from being called.
+            for (int i = 0; i < 11; i++)
+                Keys(4, 0x10);
+            Keys(7, 0x02, 4, 0x10, 7, 0x02);
+            Assert.Equal(1, Next(CONTROLLER_COMMAND.CW_CMD_CAMCALL).m_nIndex);
         }
 
         [Fact]
@@ -351,11 +377,12 @@ namespace DllControlDeviceMan.Tests
             // PTZ_MODE, then the stick at raw X 0x40 and Y 0xDC
             Keys(8, 0x10);
             Hid("00 40 DC 00 00 00 00 00 00 00 00 00");
-            ControllerCtrl pantilt = Next(CONTROLLER_COMMAND.CW_CMD_PANTILT);
-            Assert.Equal(new[] { 100, 50 }, new[] { pantilt.m_nX, pantilt.m_nY });
+            ControllerCtrl pan = Next(CONTROLLER_COMMAND.CW_CMD_PAN);
+            Assert.Equal(new[] { 100, 50 }, new[] { pan.m_nX, pan.m_nY });
             Hid(ZERO);
             ControllerCtrl stop = Next(CONTROLLER_COMMAND.CW_CMD_STOP);
             Assert.Equal(new[] { 0, 0 }, new[] { stop.m_nX, stop.m_nY });
+            Assert.Equal(0, Count(CONTROLLER_COMMAND.CW_CMD_PANTILT));
 
             Hid(Report(10, 0xFF), ZERO, Report(11, 0xFD), ZERO);
             Assert.Equal(-1, Next(CONTROLLER_COMMAND.CW_CMD_JOG).m_nJog);
