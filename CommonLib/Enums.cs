@@ -42,7 +42,7 @@ namespace CommonLib
 
     public enum CONTROLLER_MODEL
     {
-        CONTROLLER_there,
+        CONTROLLER_NONE,
         CONTROLLER_SPC_2000,
         CONTROLLER_Touch_8310,
         CONTROLLER_SPC_7000

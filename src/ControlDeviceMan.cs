@@ -17,10 +17,9 @@ namespace DllControlDeviceMan
         IManInputSink m_ISystemSink = null;
 
         /// <summary>
-        /// CONTROLLER_there is the value m_nModel returns to when the controller is disabled, so it
-        /// means no model is active.
+        /// m_nModel returns to CONTROLLER_NONE when the controller is disabled.
         /// </summary>
-        CONTROLLER_MODEL m_nModel = CONTROLLER_MODEL.CONTROLLER_there;
+        CONTROLLER_MODEL m_nModel = CONTROLLER_MODEL.CONTROLLER_NONE;
         bool m_bEnable = false;
 
         SPC_2000 m_deviceSPC = null;
@@ -46,7 +45,7 @@ namespace DllControlDeviceMan
         /// </summary>
         public void Dispose()
         {
-            ReleaseDeviceModule(CONTROLLER_MODEL.CONTROLLER_there, false);
+            ReleaseDeviceModule(CONTROLLER_MODEL.CONTROLLER_NONE, false);
         }
 
         /// <summary>
@@ -159,7 +158,7 @@ namespace DllControlDeviceMan
 
         /// <summary>
         /// When enabled, a response is sent only if the selected model's instance exists. With no
-        /// instance, or with CONTROLLER_there, the requester gets no answer. When disabled, the
+        /// instance, or with CONTROLLER_NONE, the requester gets no answer. When disabled, the
         /// answer is always "not connected".
         /// </summary>
         private void Req_Get_Connect_Status(RequestObj ReqObj )
@@ -192,7 +191,7 @@ namespace DllControlDeviceMan
                                 OnResponse(ReqObj);
                             }
                             break;
-                        case CONTROLLER_MODEL.CONTROLLER_there :
+                        case CONTROLLER_MODEL.CONTROLLER_NONE :
                             break;
                     }
                 }
@@ -230,7 +229,7 @@ namespace DllControlDeviceMan
                 }
 
                 ReleaseDeviceModule(nModel, bEnable);
-                m_nModel = CONTROLLER_MODEL.CONTROLLER_there;
+                m_nModel = CONTROLLER_MODEL.CONTROLLER_NONE;
             }
             else
             {
@@ -279,7 +278,7 @@ namespace DllControlDeviceMan
                             m_devSPC7000.m_deleEvent = this.OnEvent;
                         }
                         break;
-                    case CONTROLLER_MODEL.CONTROLLER_there :
+                    case CONTROLLER_MODEL.CONTROLLER_NONE :
                         break;
                 }
             }

@@ -71,7 +71,7 @@ namespace DllControlDeviceMan.Tests
         }
 
         #region Helpers
-        void Send(CONTROLLER_COMMAND nCommand, CONTROLLER_MODEL nModel = CONTROLLER_MODEL.CONTROLLER_there, bool bEnable = true)
+        void Send(CONTROLLER_COMMAND nCommand, CONTROLLER_MODEL nModel = CONTROLLER_MODEL.CONTROLLER_NONE, bool bEnable = true)
         {
             ControllerCtrl ctrl = new ControllerCtrl();
             ctrl.m_nCommand = nCommand;
