@@ -428,7 +428,7 @@ namespace DllControlDeviceMan
             if (m_ISystemSink == null)
                 return (int)MESSAGE_ERROR.NOT_CONNECTED_ERROR;
 
-            return (int)Device.OnEvent(EvtObj);
+            return Device.OnEvent(EvtObj);
         }
 
         private int RequestEx(ref RequestObj ReqObj, uint nUID)
@@ -447,7 +447,7 @@ namespace DllControlDeviceMan
             ResObj.PopRequestor(ref Type);
 
             if (m_ISystemSink != null && Type == MAN_TYPE.SystemMan)
-                return (int)m_ISystemSink.OnResponse(ResObj);
+                return m_ISystemSink.OnResponse(ResObj);
 
             return (int)MESSAGE_ERROR.CONNECT_ERROR;
         }

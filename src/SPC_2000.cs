@@ -481,7 +481,7 @@ namespace DllControlDeviceMan
             CONTROLLER_SUBCOMMAND subCommand = CONTROLLER_SUBCOMMAND.NON;
 
             // Vertical wins only when |Y| is strictly greater than |X|, so a tie goes horizontal.
-            // For example, X=20, Y=20 gives MOVE_LEFT. Positive X maps to MOVE_LEFT as written.
+            // For example, X=20, Y=20 gives MOVE_LEFT. Positive X maps to MOVE_LEFT.
             if (Y > 0 && Math.Abs(Y) > Math.Abs(X))
             {
                 subCommand = CONTROLLER_SUBCOMMAND.MOVE_UP;
