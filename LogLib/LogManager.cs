@@ -22,9 +22,9 @@ namespace LogLib
             Trace.WriteLine(string.Format("[{0}] {1}: {2}", nType, sender.GetType().Name, strMessage));
         }
 
-        public static void OutputDebugString(int nType, object sender, string strMessage, SUB_LOG_TYPE nSubType)
+        public static void OutputDebugString(LogType nType, object sender, string strMessage, SUB_LOG_TYPE nSubType)
         {
-            OutputDebugString((LogType)nType, sender, nSubType + " " + strMessage);
+            OutputDebugString(nType, sender, nSubType + " " + strMessage);
         }
     }
 }

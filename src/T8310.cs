@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 
 using AxisJoystickModuleLib;
 
@@ -160,9 +159,9 @@ namespace DllControlDeviceMan
             // Raw axis values are scaled down by 10 and truncated toward zero. For example 1000
             // becomes 100, and 95 or -95 becomes 9 or -9, which still lies inside the
             // STOPMOVERANGE dead zone.
-            int nx = (int)((float)xValue / 10.0f);
-            int ny = (int)((float)yValue / 10.0f);
-            int nz = (int)((float)zValue / 10.0f);
+            int nx = (int)(xValue / 10.0f);
+            int ny = (int)(yValue / 10.0f);
+            int nz = (int)(zValue / 10.0f);
 
             // Only the latest position is stored here. Commands are raised from the timer tick
             // that polls m_jPoint, not from this callback, so movement is rate-limited by the
@@ -283,7 +282,7 @@ namespace DllControlDeviceMan
             else
             {
                 // After Dispose_Device all three references are null at this point.
-                LogManager.OutputDebugString(1, this, "[EXCEPTION] Reconnect Failed: joystick(" + m_Joystick + ") jogdial(" + m_Jogdial + ") keypad(" + m_Keypad + ")", SUB_LOG_TYPE.ERR);
+                LogManager.OutputDebugString(LogType.LOG_SERIAL, this, "[EXCEPTION] Reconnect Failed: joystick(" + m_Joystick + ") jogdial(" + m_Jogdial + ") keypad(" + m_Keypad + ")", SUB_LOG_TYPE.ERR);
                 m_bDeviceConnected = false;
             }
 
@@ -879,10 +878,8 @@ namespace DllControlDeviceMan
             m_jPoint.Y = 0;
             m_jPoint.Z = 0;
 
-            System.Drawing.Point ptStatus = new System.Drawing.Point(0, 0);
-
-            EVT_PTZ_SYNC(ptStatus.X, ptStatus.Y);
-            EVT_PTZ_STOP(ptStatus.X, ptStatus.Y);
+            EVT_PTZ_SYNC(0, 0);
+            EVT_PTZ_STOP(0, 0);
 
             // The flag is cleared because the stop has just been sent. Otherwise the next idle
             // tick would send a second stop.
