@@ -97,7 +97,7 @@ namespace DllControlDeviceMan
         /// </summary>
         private readonly int JOYSTICKRANGE			= 100;
         /// <summary>
-        /// Dead zone for X and Y, and also the worker's poll sleep in milliseconds.
+        /// Dead zone for X and Y.
         /// </summary>
         private readonly int STOPMOVERANGE			= 10;
         /// <summary>
@@ -285,8 +285,7 @@ namespace DllControlDeviceMan
                             m_bJoystick_Moved = true;
                         }
 
-                        // STOPMOVERANGE (10) serves here as the sleep in milliseconds.
-                        Thread.Sleep(STOPMOVERANGE);
+                        Thread.Sleep(PTZ_MOVING_INTERVER);
                     }
                     else if (CurrentMode == CommonLib.CONTROLLER_MODE.CW_MODE_SCREEN) {
                         // Shares locker with the report handler so bFirstMove and lastJoystickPos
@@ -322,10 +321,10 @@ namespace DllControlDeviceMan
                                 m_bJoystick_Moved = false;
                             }
                         }
-                        Thread.Sleep(STOPMOVERANGE);
+                        Thread.Sleep(PTZ_MOVING_INTERVER);
                     }
                     else {
-                        Thread.Sleep(STOPMOVERANGE);
+                        Thread.Sleep(PTZ_MOVING_INTERVER);
                     }
                 }
                 catch (Exception)
@@ -446,7 +445,7 @@ namespace DllControlDeviceMan
                             pan += 8;
                         }
                         else {
-                            pan = 0; ;
+                            pan = 0;
                         }
                         float fTmpPan = (int)(((float)pan / (float)56) * JOYSTICKRANGE);
                         pan = (int)System.Math.Round(fTmpPan);
